@@ -1,0 +1,7 @@
+namespace PrireTix.Models.Enums;
+
+public enum SessionFormat
+{
+    Doubles,
+    Singles
+}

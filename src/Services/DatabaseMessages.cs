@@ -1,0 +1,5 @@
+namespace PrireTix.Services;
+
+public sealed class DatabaseResetMessage
+{
+}

@@ -1,0 +1,10 @@
+using PrireTix.Models;
+using System.Collections.Generic;
+
+namespace PrireTix.Services
+{
+    public interface IMoreMenuProvider
+    {
+        List<MenuItemModel> GetMenuItems();
+    }
+}

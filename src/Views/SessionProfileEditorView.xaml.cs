@@ -1,0 +1,11 @@
+using Microsoft.Maui.Controls;
+
+namespace PrireTix.Views;
+
+public partial class SessionProfileEditorView : ContentView
+{
+	public SessionProfileEditorView()
+	{
+		InitializeComponent();
+	}
+}
