@@ -12,7 +12,9 @@ public partial class SelectionPopup : Popup<string>
         
         TitleLabel.Text = title;
         _allItems = items;
-        ItemsCollectionView.ItemsSource = items;
+        ItemsCollectionView.ItemsSource = FilteredItems = new(items);
+        ItemsCollectionView.ItemTemplate = new DataTemplate(CreateItemView);
+        IsSaveMode = saveMode;
         
         if (saveMode)
         {

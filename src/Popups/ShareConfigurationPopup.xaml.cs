@@ -38,6 +38,7 @@ public partial class ShareConfigurationPopup : Popup<ShareConfigurationResult>
 
         _profiles = profiles.ToList();
         ProfilesCollectionView.ItemsSource = _profiles;
+        ProfilesCollectionView.ItemTemplate = new DataTemplate(CreateProfileItemView);
 
         if (_profiles.Count == 0)
         {
