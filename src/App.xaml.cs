@@ -6,48 +6,10 @@ namespace PrireTix;
 
 public partial class App : Application
 {
-	readonly ILicenceService _licenceService;
-	readonly IServiceProvider _serviceProvider;
-	bool _initialized;
-
 	public App(IConfigurationService configurationService, IStorageService storageService,
-		ILicenceService licenceService, IServiceProvider serviceProvider)
+		ILicenceService licenceService, IServiceProvider serviceProvider) : this(serviceProvider)
 	{
-		InitializeComponent();
-		_licenceService = licenceService;
-		_serviceProvider = serviceProvider;
 		Resources.MergedDictionaries.Add(new AppStyles());
-
-		// Initialize configuration service with player service
-		configurationService.Initialize(storageService.GetPlayerService());
-	}
-
-	protected override void OnStart()
-	{
-		base.OnStart();
-
-		if (_initialized)
-			return;
-
-		_initialized = true;
-
-		// Check licence status and navigate accordingly
-		CheckLicenceAndNavigate();
-	}
-
-	async void CheckLicenceAndNavigate()
-	{
-		(bool isValid, string reason) = await _licenceService.ValidateLicenceAsync();
-
-		if (isValid)
-		{
-			await Shell.Current.Navigation.PushAsync(new TabletLandscapeLock(_serviceProvider));
-		}
-		else
-		{
-			// Navigate to trial page (licence invalid, expired, or cancelled)
-			await Shell.Current.Navigation.PushAsync(_serviceProvider.GetRequiredService<TrialActivationPage>());
-		}
 	}
 
 	/// <summary>
@@ -81,19 +43,18 @@ public partial class App : Application
 		try
 		{
 			// Try to activate the licence
-			(bool success, bool isExpired) = await _licenceService.ActivateTokenAsync(token);
+			var result = _licenceService.ActivateLicence(token);
 
-			if (success)
+			if (result == ILicenceService.LicenceActivationResult.Success)
 			{
-				// Activation successful - navigate to lock page (normal or expired mode)
-				await Shell.Current.Navigation.PushAsync(
-					new TabletLandscapeLock(_serviceProvider, isExpired));
+				// Activation successful - the window shows the app
+				Application.Current!.Windows[0].Page = _serviceProvider.GetRequiredService<AppShell>();
 			}
 			else
 			{
-				await Shell.Current.DisplayAlertAsync(
+				await Application.Current!.Windows[0].Page!.DisplayAlertAsync(
 					"Activation Failed",
-					isExpired
+					result == ILicenceService.LicenceActivationResult.Expired
 						? "This licence has expired. Please purchase a new licence."
 						: "Invalid activation token.",
 					"OK");
@@ -101,7 +62,7 @@ public partial class App : Application
 		}
 		catch (Exception ex)
 		{
-			await Shell.Current.DisplayAlertAsync(
+			await Application.Current!.Windows[0].Page!.DisplayAlertAsync(
 				"Activation Error",
 				$"Failed to process activation: {ex.Message}",
 				"OK");

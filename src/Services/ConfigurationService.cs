@@ -247,7 +247,7 @@ public class ConfigurationService(IPlayerService playerService) : IConfiguration
 
         AppData exportData;
 
-        if (mode == ShareConfigurationPopup.ConfigurationShareMode.WholeConfiguration)
+        if (mode == ShareConfigurationPopup.ConfigurationShareMode.FullConfiguration)
         {
             exportData = currentData;
         }
@@ -271,7 +271,7 @@ public class ConfigurationService(IPlayerService playerService) : IConfiguration
 
         string fileName;
 
-        if (mode == ShareConfigurationPopup.ConfigurationShareMode.WholeConfiguration)
+        if (mode == ShareConfigurationPopup.ConfigurationShareMode.FullConfiguration)
         {
             fileName = $"PrireTix-Configuration-{DateTime.Now:dd-MM-yyyy}.json";
         }

@@ -23,6 +23,7 @@ public interface ILicenceService
     {
         Success,
         InvalidKey,
-        Expired
+        Expired,
+        InvalidFormat
     }
 }

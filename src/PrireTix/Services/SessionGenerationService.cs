@@ -31,7 +31,7 @@ public class SessionGenerationService
         };
 
         // Order the players available for this round by priority.
-        var availablePlayers = PrioritisePlayers(players.Where(p => p.Status == Status.OnHand || p.Status == Status.PlayingCarryOn)).ToList();
+        var availablePlayers = PrioritisePlayers(players.Where(p => p.Status == Status.Waiting || p.Status == Status.PlayingCarryOn)).ToList();
 
         // Reset next-round states to waiting and mark available players as playing.
         foreach (var playingLater in players.Where(p => p.Status == Status.PlayingRestNextRound))

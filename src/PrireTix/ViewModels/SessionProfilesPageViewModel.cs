@@ -94,10 +94,10 @@ public partial class SessionProfilesPageViewModel : ObservableObject, IRecipient
 
         // Show dialog
         AttendancePopup popup = new AttendancePopup(
-            templateName: profile.TemplateName,
-            expectedPlayers: profilePlayers, 
-            lastExpectedGames: profile.LastAttendanceExpectedGames,
-            lastUpdated: profile.LastAttendanceUpdated,
+            sessionName: profile.TemplateName,
+            players: profilePlayers, 
+            lastAttendanceExpectedGames: profile.LastAttendanceExpectedGames,
+            preparedTime: profile.LastAttendanceUpdated,
             mode: AttendancePopup.AttendanceMode.Preparation,
             playerService: _playerService)
         {

@@ -1,4 +1,5 @@
 using PrireTix.Controls;
+using PrireTix.Controls.Util;
 using PrireTix.Models;
 using PrireTix.ViewModels;
 

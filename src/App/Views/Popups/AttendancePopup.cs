@@ -4,7 +4,6 @@ using System.Windows.Input;
 using CommunityToolkit.Maui.Extensions;
 using CommunityToolkit.Maui.Views;
 using PrireTix.Controls;
-using PrireTix.Enums;
 using PrireTix.Models;
 using PrireTix.Models.Enums;
 using PrireTix.Services;
@@ -182,7 +181,7 @@ public partial class AttendancePopup : Popup<bool>
 
     private async void OnGuestPlayerTapped(object sender, TappedEventArgs e)
     {
-        var popup = new PlayerEditorPopup(new Player(), isNew: true)
+        var popup = new PlayerEditorPopup(new Player(), isNewPlayer: true)
         {
             ExistingPlayers = _playerService.MasterRoster.ToList(),
             ShowDestinationOptions = true

@@ -3,5 +3,6 @@ public enum PlayerSaveMode
 {
     Guest,
     MasterRoster,
-    SessionProfile
+    SessionProfile,
+    ExistingOnly
 }

@@ -1,0 +1,6 @@
+namespace PrireTix.Models;
+
+public class GameSession
+{
+    public List<GameRound> Rounds { get; } = [];
+}
