@@ -10,6 +10,7 @@ public static class Host
     /// <summary>MauiProgram.CreateMauiApp(), the App from its services, the App's window (CreateWindow), OnStart.</summary>
     public static App Start()
     {
+        HostPart.ShellTabs = [typeof(Views.GamesPage), typeof(Views.SessionProfilesPage), typeof(Views.PlayersPage)]; // AppShell.xaml's TabBar
         var mauiApp = MauiProgram.CreateMauiApp();
         var app = mauiApp.Services.GetRequiredService<App>();
         Application.Current = app;
@@ -23,13 +24,7 @@ public static class Host
 
     /// <summary>What a tap on AppShell's tab does: the page, made from the app's services, becomes Shell.Current.CurrentPage.</summary>
     public static TPage ShowTab<TPage>() where TPage : Page
-    {
-        var shell = Shell.Current ?? throw new InvalidOperationException("The window shows no Shell, so there are no tabs to tap.");
-        var services = Application.Current!.Handler!.MauiContext!.Services;
-        var page = services.GetService<TPage>() ?? ActivatorUtilities.CreateInstance<TPage>(services);
-        HostPart.ShowTab(shell, page);
-        return page;
-    }
+        => HostPart.ShowTab<TPage>(Shell.Current ?? throw new InvalidOperationException("The window shows no Shell: there is no tab to tap."));
 
     /// <summary>The OS handing the app a link or file.</summary>
     public static void OpenLink(Uri uri) => Application.Current!.SendOnAppLinkRequestReceived(uri);

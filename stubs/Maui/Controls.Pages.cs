@@ -4,6 +4,7 @@
 // Shell.CurrentPage is the top modal page, else the top pushed page, else the current tab page.
 // Alerts and prompts go to the user hook (MauiStandIn.User) and are printed.
 using MauiStandIn;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
 
 namespace Microsoft.Maui.Controls
@@ -73,8 +74,16 @@ namespace Microsoft.Maui.Controls
     public class Shell : Page
     {
         internal Page? TabPage;
+        ShellItem? _item;
 
         public static Shell? Current => Application.Current?.Windows.FirstOrDefault()?.Page as Shell;
+
+        // The tab bar, one section per tab page type the host declares (HostPart.ShellTabs).
+        public ShellItem CurrentItem
+        {
+            get => _item ??= new ShellItem(this);
+            set => _item = value;
+        }
 
         public Page CurrentPage
         {
@@ -83,6 +92,44 @@ namespace Microsoft.Maui.Controls
                 var nav = (StandInNavigation)Navigation;
                 return (nav.Modal.LastOrDefault() ?? nav.Pushed.LastOrDefault() ?? TabPage)!;
             }
+        }
+    }
+
+    public class ShellItem : Element
+    {
+        ShellSection? _current;
+
+        internal ShellItem(Shell shell)
+        {
+            Parent = shell;
+            Items = new ElementList<ShellSection>(this);
+            foreach (var type in HostPart.ShellTabs) Items.Add(new ShellSection { PageType = type });
+        }
+
+        public IList<ShellSection> Items { get; }
+
+        // Setting it shows that tab, as a tap on it does.
+        public ShellSection CurrentItem
+        {
+            get => _current!;
+            set
+            {
+                if (ReferenceEquals(_current, value) && value.Page is not null) return;
+                _current = value;
+                HostPart.ShowTab((Shell)Parent!, value.Page ??= value.MakePage());
+            }
+        }
+    }
+
+    public class ShellSection : Element
+    {
+        internal Type PageType = typeof(Page);
+        internal Page? Page;
+
+        internal Page MakePage()
+        {
+            var services = Handler!.MauiContext!.Services;
+            return (Page)(services.GetService(PageType) ?? ActivatorUtilities.CreateInstance(services, PageType));
         }
     }
 

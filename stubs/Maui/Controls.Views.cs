@@ -86,6 +86,8 @@ namespace Microsoft.Maui.Controls
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Label));
         public string? Text { get => (string?)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public double FontSize { get => G(14.0); set => S(value); }
+        public string? FontFamily { get => G<string?>(null); set => S(value); }
+        public Thickness Padding { get => G(default(Thickness)); set => S(value); }
         public FontAttributes FontAttributes { get => G(FontAttributes.None); set => S(value); }
         public Color TextColor { get => G<Color>(null!); set => S(value); }
         public TextAlignment HorizontalTextAlignment { get => G(TextAlignment.Start); set => S(value); }
@@ -178,6 +180,7 @@ namespace Microsoft.Maui.Controls
     public class CollectionView : View
     {
         public IEnumerable? ItemsSource { get => G<IEnumerable?>(null); set => S(value); }
+        public DataTemplate? ItemTemplate { get => G<DataTemplate?>(null); set => S(value); }
         public SelectionMode SelectionMode { get => G(SelectionMode.None); set => S(value); }
 
         public object? SelectedItem

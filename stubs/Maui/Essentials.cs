@@ -92,6 +92,12 @@ namespace Microsoft.Maui.ApplicationModel
     }
 }
 
+namespace Microsoft.Maui.ApplicationModel.Communication
+{
+    // Namespace anchor: one of MAUI's implicit usings; the sources call nothing in it.
+    static class CommunicationNamespace { }
+}
+
 namespace Microsoft.Maui.ApplicationModel.DataTransfer
 {
     public class ShareFile(string fullPath, string contentType) : Storage.FileBase(fullPath)

@@ -82,8 +82,22 @@ namespace MauiStandIn
         /// <summary>Starts the app (its OnStart).</summary>
         public static void Start(Application app) => app.Start();
 
-        /// <summary>What a tap on a Shell tab does: the page becomes the shown tab, with its own (empty) pushed stack.</summary>
-        public static void ShowTab(Shell shell, Page page)
+        /// <summary>The Shell's tabs, one page type each, as its XAML's TabBar declares them (the XAML step builds
+        /// no Shell structure).</summary>
+        public static Type[] ShellTabs { get; set; } = [];
+
+        /// <summary>What a tap on the Shell's tab of TPage does: that tab's page (made once, from the app's services)
+        /// is shown, with its own (empty) pushed stack.</summary>
+        public static TPage ShowTab<TPage>(Shell shell) where TPage : Page
+        {
+            var tabs = shell.CurrentItem;
+            var section = tabs.Items.FirstOrDefault(s => s.PageType == typeof(TPage));
+            if (section is null) tabs.Items.Add(section = new ShellSection { PageType = typeof(TPage) });
+            tabs.CurrentItem = section;
+            return (TPage)section.Page!;
+        }
+
+        internal static void ShowTab(Shell shell, Page page)
         {
             var nav = (StandInNavigation)shell.Navigation;
             nav.Pushed.Clear();

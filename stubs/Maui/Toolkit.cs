@@ -107,6 +107,12 @@ namespace CommunityToolkit.Maui.Converters
     static class ConvertersNamespace { }
 }
 
+namespace CommunityToolkit.Maui.Behaviors
+{
+    // Namespace anchor: the toolkit's XAML namespace maps to it; no behavior is made or called from code.
+    static class BehaviorsNamespace { }
+}
+
 namespace CommunityToolkit.Maui.Storage
 {
     public record FileSaverResult(string? FilePath, Exception? Exception)
