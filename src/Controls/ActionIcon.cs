@@ -16,7 +16,6 @@ public class ActionIcon : ContentView
     {
         FontFamily = "MaterialSymbols",
         FontSize = 28,
-        Padding = new Thickness(6),
         VerticalOptions = LayoutOptions.Center
     };
 
