@@ -5,7 +5,6 @@ namespace Plugin.Maui.Audio
     public interface IAudioPlayer : IDisposable
     {
         bool Loop { get; set; }
-        bool IsPlaying { get; }
         void Play();
         void Stop();
     }
@@ -23,11 +22,11 @@ namespace Plugin.Maui.Audio
 
         sealed class SilentPlayer(Stream audio) : IAudioPlayer
         {
+            bool _playing;
             public bool Loop { get; set; }
-            public bool IsPlaying { get; private set; }
-            public void Play() { IsPlaying = true; Console.WriteLine($"[audio] plays{(Loop ? " (loop)" : "")}"); }
-            public void Stop() { if (IsPlaying) Console.WriteLine("[audio] stops"); IsPlaying = false; }
-            public void Dispose() { IsPlaying = false; audio.Dispose(); }
+            public void Play() { _playing = true; Console.WriteLine($"[audio] plays{(Loop ? " (loop)" : "")}"); }
+            public void Stop() { if (_playing) Console.WriteLine("[audio] stops"); _playing = false; }
+            public void Dispose() { _playing = false; audio.Dispose(); }
         }
     }
 }

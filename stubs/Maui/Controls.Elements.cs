@@ -23,21 +23,19 @@ namespace Microsoft.Maui.Controls
     {
         internal readonly string PropertyName;
         internal readonly object? Default;
-        internal readonly ValidateValueDelegate? Validate;
         internal readonly BindingPropertyChangedDelegate? Changed;
 
-        BindableProperty(string name, Type returnType, object? defaultValue, ValidateValueDelegate? validate, BindingPropertyChangedDelegate? changed)
+        BindableProperty(string name, Type returnType, object? defaultValue, BindingPropertyChangedDelegate? changed)
         {
             PropertyName = name;
             Default = defaultValue ?? (returnType.IsValueType ? Activator.CreateInstance(returnType) : null);
-            Validate = validate;
             Changed = changed;
         }
 
         public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object? defaultValue = null,
             BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate? validateValue = null,
             BindingPropertyChangedDelegate? propertyChanged = null)
-            => new(propertyName, returnType, defaultValue, validateValue, propertyChanged);
+            => new(propertyName, returnType, defaultValue, propertyChanged);
     }
 
     public abstract class BindableObject : INotifyPropertyChanged
@@ -64,8 +62,6 @@ namespace Microsoft.Maui.Controls
 
         public void SetValue(BindableProperty property, object? value)
         {
-            if (property.Validate is { } validate && !validate(this, value!))
-                throw new ArgumentException($"Value is an invalid value for {property.PropertyName}", nameof(value));
             var old = GetValue(property);
             _values[property] = value;
             if (Equals(old, value)) return;
@@ -145,7 +141,6 @@ namespace Microsoft.Maui.Controls
     sealed class ElementList<T>(Element owner) : Collection<T>
     {
         protected override void InsertItem(int index, T item) { base.InsertItem(index, item); Attach(item); }
-        protected override void SetItem(int index, T item) { Detach(this[index]); base.SetItem(index, item); Attach(item); }
         protected override void RemoveItem(int index) { Detach(this[index]); base.RemoveItem(index); }
         protected override void ClearItems() { foreach (var item in this.ToList()) Detach(item); base.ClearItems(); }
         void Attach(T item) { if (item is Element e) e.Parent = owner; }
@@ -197,12 +192,7 @@ namespace Microsoft.Maui.Controls
 
     public readonly struct LayoutOptions
     {
-        readonly int _alignment;
-        LayoutOptions(int alignment) => _alignment = alignment;
-        public static readonly LayoutOptions Start = new(0);
-        public static readonly LayoutOptions Center = new(1);
-        public static readonly LayoutOptions End = new(2);
-        public static readonly LayoutOptions Fill = new(3);
+        public static readonly LayoutOptions Start, Center, End, Fill;
     }
 
     public static class ViewExtensions
@@ -231,14 +221,7 @@ namespace Microsoft.Maui.Controls
     public sealed class Binding : BindingBase
     {
         public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter? converter = null,
-            object? converterParameter = null, string? stringFormat = null, object? source = null)
-        {
-            Path = path;
-            Source = source;
-        }
-
-        public string Path { get; }
-        public object? Source { get; }
+            object? converterParameter = null, string? stringFormat = null, object? source = null) { }
     }
 
     public class Command : ICommand
@@ -257,9 +240,7 @@ namespace Microsoft.Maui.Controls
 
     public class DataTemplate
     {
-        readonly Func<object> _load;
-        public DataTemplate(Func<object> loadTemplate) => _load = loadTemplate;
-        public object CreateContent() => _load();
+        public DataTemplate(Func<object> loadTemplate) { }
     }
 
     public static class BindableLayout
@@ -329,9 +310,9 @@ namespace Microsoft.Maui.Controls.Xaml
     public enum XamlCompilationOptions { Skip = 1 << 0, Compile = 1 << 1 }
 
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
-    public sealed class XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) : Attribute
+    public sealed class XamlCompilationAttribute : Attribute
     {
-        public XamlCompilationOptions XamlCompilationOptions { get; set; } = xamlCompilationOptions;
+        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { }
     }
 }
 

@@ -59,8 +59,6 @@ namespace Microsoft.Maui.Controls
             string? placeholder = null, int maxLength = -1, Keyboard? keyboard = null, string initialValue = "")
             => await User.ShowAsync(new Screen("prompt", title, message, accept, cancel, null)) as string;
 
-        public bool SendBackButtonPressed() => OnBackButtonPressed();
-
         protected virtual bool OnBackButtonPressed() => false;
     }
 
@@ -79,11 +77,7 @@ namespace Microsoft.Maui.Controls
         public static Shell? Current => Application.Current?.Windows.FirstOrDefault()?.Page as Shell;
 
         // The tab bar, one section per tab page type the host declares (HostPart.ShellTabs).
-        public ShellItem CurrentItem
-        {
-            get => _item ??= new ShellItem(this);
-            set => _item = value;
-        }
+        public ShellItem CurrentItem => _item ??= new ShellItem(this);
 
         public Page CurrentPage
         {
@@ -137,7 +131,6 @@ namespace Microsoft.Maui.Controls
     {
         Page? _page;
 
-        public Window() { }
         public Window(Page page) => Page = page;
 
         public Page? Page { get => _page; set => Adopt(ref _page, value); }

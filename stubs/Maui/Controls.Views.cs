@@ -1,11 +1,12 @@
 // Stand-in for Microsoft.Maui.Controls (MAUI 10): the views, layouts and gesture recognizers PrireTix creates or
-// names in XAML, with their events. Plain: no layout or rendering. Real behaviours kept: setting Entry/SearchBar
-// Text raises TextChanged; setting CheckBox/RadioButton IsChecked raises CheckedChanged (a checked RadioButton
-// unchecks the others of its group in the same name scope); setting CollectionView.SelectedItem raises
+// names in XAML, with their events. Plain: no layout or rendering. Real behaviours kept: setting Entry.Text raises
+// TextChanged; setting CheckBox/RadioButton IsChecked raises CheckedChanged (a checked RadioButton unchecks the
+// others of its name scope: each XAML file here holds one group); setting CollectionView.SelectedItem raises
 // SelectionChanged; Button.SendClicked() raises Clicked.
 using System.Collections;
-#pragma warning disable CS0067 // events a person raises (taps, pointers, swipes) are not raised by the stand-in itself
 using Microsoft.Maui.Graphics;
+
+#pragma warning disable CS0067 // events a person raises (taps, pointers, swipes) are not raised by the stand-in itself
 
 namespace Microsoft.Maui.Controls
 {
@@ -25,13 +26,6 @@ namespace Microsoft.Maui.Controls
         View? _content;
         public View? Content { get => _content; set => Adopt(ref _content, value); }
         public Thickness Padding { get => G(default(Thickness)); set => S(value); }
-        internal override IEnumerable<BindableObject> ContextChildren => _content is null ? base.ContextChildren : base.ContextChildren.Append(_content);
-    }
-
-    public class ScrollView : View
-    {
-        View? _content;
-        public View? Content { get => _content; set => Adopt(ref _content, value); }
         internal override IEnumerable<BindableObject> ContextChildren => _content is null ? base.ContextChildren : base.ContextChildren.Append(_content);
     }
 
@@ -59,14 +53,14 @@ namespace Microsoft.Maui.Controls
         public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
     }
 
-    public sealed class RowDefinition(GridLength height)
+    public sealed class RowDefinition
     {
-        public GridLength Height { get; } = height;
+        public RowDefinition(GridLength height) { }
     }
 
-    public sealed class ColumnDefinition(GridLength width)
+    public sealed class ColumnDefinition
     {
-        public GridLength Width { get; } = width;
+        public ColumnDefinition(GridLength width) { }
     }
 
     public sealed class RowDefinitionCollection : System.Collections.ObjectModel.Collection<RowDefinition> { }
@@ -78,7 +72,6 @@ namespace Microsoft.Maui.Controls
     }
 
     public class VerticalStackLayout : StackBase { }
-    public class HorizontalStackLayout : StackBase { }
     public class FlexLayout : Layout { }
 
     public class Label : View
@@ -87,7 +80,6 @@ namespace Microsoft.Maui.Controls
         public string? Text { get => (string?)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public double FontSize { get => G(14.0); set => S(value); }
         public string? FontFamily { get => G<string?>(null); set => S(value); }
-        public Thickness Padding { get => G(default(Thickness)); set => S(value); }
         public FontAttributes FontAttributes { get => G(FontAttributes.None); set => S(value); }
         public Color TextColor { get => G<Color>(null!); set => S(value); }
         public TextAlignment HorizontalTextAlignment { get => G(TextAlignment.Start); set => S(value); }
@@ -107,7 +99,7 @@ namespace Microsoft.Maui.Controls
         public string? NewTextValue { get; } = newTextValue;
     }
 
-    public abstract class InputView : View
+    public class Entry : View
     {
         public string? Text
         {
@@ -124,8 +116,6 @@ namespace Microsoft.Maui.Controls
         public event EventHandler<TextChangedEventArgs>? TextChanged;
     }
 
-    public class Entry : InputView { }
-    public class SearchBar : InputView { }
 
     public class CheckedChangedEventArgs(bool value) : EventArgs
     {
@@ -146,7 +136,6 @@ namespace Microsoft.Maui.Controls
     public class RadioButton : View
     {
         public object? Content { get => G<object?>(null); set => S(value); }
-        public string? GroupName { get => G<string?>(null); set => S(value); }
 
         public bool IsChecked
         {
@@ -157,7 +146,7 @@ namespace Microsoft.Maui.Controls
                 S(value);
                 if (value && RegisteredIn is { } scope)
                     foreach (var other in scope.Registered.OfType<RadioButton>())
-                        if (other != this && other.GroupName == GroupName) other.IsChecked = false;
+                        if (other != this) other.IsChecked = false;
                 CheckedChanged?.Invoke(this, new CheckedChangedEventArgs(value));
             }
         }
@@ -198,29 +187,11 @@ namespace Microsoft.Maui.Controls
         public event EventHandler<SelectionChangedEventArgs>? SelectionChanged;
     }
 
-    public class Image : View { }
     public class ActivityIndicator : View { }
 
     public class BoxView : View
     {
         public Color Color { get => G<Color>(null!); set => S(value); }
-    }
-
-    public class ValueChangedEventArgs(double oldValue, double newValue) : EventArgs
-    {
-        public double OldValue { get; } = oldValue;
-        public double NewValue { get; } = newValue;
-    }
-
-    public class Stepper : View
-    {
-        public double Value
-        {
-            get => G(0.0);
-            set { var old = Value; if (old == value) return; S(value); ValueChanged?.Invoke(this, new ValueChangedEventArgs(old, value)); }
-        }
-
-        public event EventHandler<ValueChangedEventArgs>? ValueChanged;
     }
 
     public class SwipeItem : Element
@@ -232,9 +203,9 @@ namespace Microsoft.Maui.Controls
 
     public class GestureRecognizer : Element, IGestureRecognizer { }
 
-    public class TappedEventArgs(object? parameter) : EventArgs
+    public class TappedEventArgs : EventArgs
     {
-        public object? Parameter { get; } = parameter;
+        public TappedEventArgs(object? parameter) { }
     }
 
     public sealed class TapGestureRecognizer : GestureRecognizer

@@ -19,13 +19,9 @@ namespace Microsoft.Maui
 
     public struct Thickness
     {
-        public Thickness(double uniformSize) : this(uniformSize, uniformSize, uniformSize, uniformSize) { }
-        public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize) { }
-        public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public double Left { get; set; }
-        public double Top { get; set; }
-        public double Right { get; set; }
-        public double Bottom { get; set; }
+        public Thickness(double uniformSize) { }
+        public Thickness(double horizontalSize, double verticalSize) { }
+        public Thickness(double left, double top, double right, double bottom) { }
     }
 
     public readonly struct GridLength
@@ -60,8 +56,6 @@ namespace Microsoft.Maui.Dispatching
     public interface IDispatcherTimer
     {
         TimeSpan Interval { get; set; }
-        bool IsRepeating { get; set; }
-        bool IsRunning { get; }
         event EventHandler Tick;
         void Start();
         void Stop();
@@ -77,29 +71,21 @@ namespace Microsoft.Maui.Dispatching
     sealed class StandInTimer : IDispatcherTimer
     {
         Timer? _timer;
+        bool _running;
         public TimeSpan Interval { get; set; }
-        public bool IsRepeating { get; set; } = true;
-        public bool IsRunning { get; private set; }
         public event EventHandler? Tick;
 
         public void Start()
         {
-            IsRunning = true;
-            _timer ??= new Timer(_ => OnTick());
-            _timer.Change(Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
+            _running = true;
+            _timer ??= new Timer(_ => { if (_running) Tick?.Invoke(this, EventArgs.Empty); });
+            _timer.Change(Interval, Interval);
         }
 
         public void Stop()
         {
-            IsRunning = false;
+            _running = false;
             _timer?.Change(Timeout.Infinite, Timeout.Infinite);
-        }
-
-        void OnTick()
-        {
-            if (!IsRunning) return;
-            if (!IsRepeating) IsRunning = false;
-            Tick?.Invoke(this, EventArgs.Empty);
         }
     }
 }

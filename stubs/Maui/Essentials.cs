@@ -100,9 +100,9 @@ namespace Microsoft.Maui.ApplicationModel.Communication
 
 namespace Microsoft.Maui.ApplicationModel.DataTransfer
 {
-    public class ShareFile(string fullPath, string contentType) : Storage.FileBase(fullPath)
+    public class ShareFile : Storage.FileBase
     {
-        public string ContentType { get; } = contentType;
+        public ShareFile(string fullPath, string contentType) : base(fullPath) { }
     }
 
     public class ShareFileRequest
@@ -122,7 +122,7 @@ namespace Microsoft.Maui.ApplicationModel.DataTransfer
         {
             public Task RequestAsync(ShareFileRequest request)
             {
-                Console.WriteLine($"[share] {request.Title}: {request.File?.FullPath} ({request.File?.ContentType})");
+                Console.WriteLine($"[share] {request.Title}: {request.File?.FullPath}");
                 return Task.CompletedTask;
             }
         }
@@ -140,7 +140,6 @@ namespace Microsoft.Maui.Devices
         public static DevicePlatform Android { get; } = new("Android");
         public static DevicePlatform iOS { get; } = new("iOS");
         public static DevicePlatform WinUI { get; } = new("WinUI");
-        public override string ToString() => _name;
     }
 }
 
@@ -149,7 +148,6 @@ namespace Microsoft.Maui.Storage
     public class FileBase(string fullPath)
     {
         public string FullPath { get; } = fullPath;
-        public string FileName => Path.GetFileName(FullPath);
         public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
     }
 

@@ -3,7 +3,6 @@
 // Plain: a shown popup goes to the user hook (MauiStandIn.User) and is printed; ShowPopupAsync completes when the
 // popup's CloseAsync runs; with no hook the popup is dismissed at once (as by a tap outside it, Result default).
 // FileSaver writes the file to the folder it is given (else <data folder>/Downloads) and returns success.
-using System.Diagnostics.CodeAnalysis;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Views;
 using MauiStandIn;
@@ -39,16 +38,9 @@ namespace CommunityToolkit.Maui.Views
 {
     public class Popup : ContentView
     {
-        public static readonly BindableProperty CanBeDismissedByTappingOutsideOfPopupProperty = BindableProperty.Create(
-            nameof(CanBeDismissedByTappingOutsideOfPopup), typeof(bool), typeof(Popup), true);
-
         internal TaskCompletionSource<IPopupResult>? Closed;
 
-        public bool CanBeDismissedByTappingOutsideOfPopup
-        {
-            get => (bool)GetValue(CanBeDismissedByTappingOutsideOfPopupProperty)!;
-            set => SetValue(CanBeDismissedByTappingOutsideOfPopupProperty, value);
-        }
+        public bool CanBeDismissedByTappingOutsideOfPopup { get => G(true); set => S(value); }
 
         public virtual Task CloseAsync(CancellationToken token = default) => Close(new PopupResult(false));
 
@@ -117,8 +109,6 @@ namespace CommunityToolkit.Maui.Storage
 {
     public record FileSaverResult(string? FilePath, Exception? Exception)
     {
-        [MemberNotNullWhen(true, nameof(FilePath))]
-        [MemberNotNullWhen(false, nameof(Exception))]
         public bool IsSuccessful => Exception is null;
     }
 
