@@ -31,7 +31,7 @@ namespace MauiStandIn
                 "alert" => answer is true ? screen.Accept : screen.Cancel,
                 _ => answer is null ? "(cancel)" : $"\"{answer}\"",
             };
-            Console.WriteLine($"[{screen.Kind}] {screen.Title}: {screen.Message} ({buttons}) -> {shown}");
+            Console.WriteLine($"[{screen.Kind}] {screen.Title}{(screen.Message is null ? "" : $": {screen.Message}")}{(buttons == "" ? "" : $" ({buttons})")} -> {shown}");
             return answer;
         }
 
