@@ -83,6 +83,7 @@ namespace Microsoft.Maui.Controls
         {
             get
             {
+                if (TabPage is null && CurrentItem.Items.Count > 0) CurrentItem.CurrentItem = CurrentItem.Items[0]; // the first tab shows at launch
                 var nav = (StandInNavigation)Navigation;
                 return (nav.Modal.LastOrDefault() ?? nav.Pushed.LastOrDefault() ?? TabPage)!;
             }
