@@ -97,6 +97,26 @@ public class PlayersTests : AppTest
     }
 
     [Fact]
+    public async Task SkillStaysWithin0And10()
+    {
+        await StartTrialAsync();
+        var page = Host.ShowTab<PlayersPage>();
+        var vm = (PlayersPageViewModel)page.BindingContext;
+        await AddAsync(page, "Ann Lee", Gender.Female, 11);
+        Assert.Equal(["Ann Lee 10"], Roster(vm.FemalePlayers));
+
+        Answer<PlayerEditorPopup>(async p =>
+        {
+            for (var i = 0; i < 11; i++)
+                await User.RaiseAsync(p, "OnDecreaseSkill");
+            await User.RaiseAsync(p, "OnSaveClicked");
+        });
+        await TapAsync(vm, vm.FemalePlayers.Single());
+
+        Assert.Equal(["Ann Lee 0"], Roster(vm.FemalePlayers));
+    }
+
+    [Fact]
     public async Task SearchFiltersBothColumnsAndSortCyclesFromNameToSkillAndBack()
     {
         await StartTrialAsync();
