@@ -33,6 +33,7 @@ public class PlayerService : IPlayerService
 
         try
         {
+            _ = System.Text.Json.JsonSerializer.Deserialize<AppData>(incomingRawJson) ?? throw new InvalidDataException(); // a file that cannot load changes nothing
             // 1. Direct heavy disk write of database via our internal storage manager
             await File.WriteAllTextAsync(_storageService.GetDatabaseFilePath(), incomingRawJson);
 
