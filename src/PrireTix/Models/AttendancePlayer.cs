@@ -10,7 +10,7 @@ public partial class AttendancePlayer(Player player) : ObservableObject
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(StatusIcon))]
-    private bool _isPresent;
+    private bool _isPresent = true;
 
     public int? ExpectedGames { get; set; }
 
