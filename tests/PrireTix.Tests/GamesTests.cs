@@ -212,6 +212,29 @@ public class GamesTests : AppTest
     }
 
     [Fact]
+    public async Task AtZeroTheTimerPlaysGameOverInALoopUntilStopped()
+    {
+        var timer = new CountdownTimerView { GameDurationMinutes = 12, RemainingTime = TimeSpan.FromSeconds(1) };
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try
+        {
+            await User.RaiseAsync(timer, "OnControlTapped");
+            for (var i = 0; i < 50 && !output.ToString().Contains("[audio]"); i++) await Task.Delay(100);
+            await User.RaiseAsync(timer, "OnControlTapped");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+
+        Assert.Contains("[audio] plays (loop)", output.ToString());
+        Assert.Contains("[audio] stops", output.ToString());
+        Assert.Equal(TimeSpan.FromMinutes(12), timer.RemainingTime);
+    }
+
+    [Fact]
     public async Task DisplayShowsTheActiveCourtsAndCloseReturns()
     {
         await StartSessionAsync();
