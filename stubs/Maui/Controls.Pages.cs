@@ -11,7 +11,6 @@ namespace Microsoft.Maui.Controls
 {
     public interface INavigation
     {
-        IReadOnlyList<Page> NavigationStack { get; }
         IReadOnlyList<Page> ModalStack { get; }
         Task PushAsync(Page page);
         Task<Page?> PopAsync();
@@ -26,7 +25,6 @@ namespace Microsoft.Maui.Controls
 
         public StandInNavigation(Page? root) { if (root is not null) Pushed.Add(root); }
 
-        public IReadOnlyList<Page> NavigationStack => Pushed;
         public IReadOnlyList<Page> ModalStack => Modal;
 
         public Task PushAsync(Page page) { page.Nav = this; Pushed.Add(page); return Task.CompletedTask; }
@@ -137,7 +135,7 @@ namespace Microsoft.Maui.Controls
         public Page? Page { get => _page; set => Adopt(ref _page, value); }
     }
 
-    public class Application : Element
+    public class Application : Element, IApplication
     {
         readonly List<Window> _windows = new();
 

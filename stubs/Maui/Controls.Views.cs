@@ -2,7 +2,7 @@
 // names in XAML, with their events. Plain: no layout or rendering. Real behaviours kept: setting Entry.Text raises
 // TextChanged; setting CheckBox/RadioButton IsChecked raises CheckedChanged (a checked RadioButton unchecks the
 // others of its name scope: each XAML file here holds one group); setting CollectionView.SelectedItem raises
-// SelectionChanged; Button.SendClicked() raises Clicked.
+// SelectionChanged.
 using System.Collections;
 using Microsoft.Maui.Graphics;
 
@@ -90,7 +90,6 @@ namespace Microsoft.Maui.Controls
         public string? Text { get => G<string?>(null); set => S(value); }
         public Color TextColor { get => G<Color>(null!); set => S(value); }
         public event EventHandler? Clicked;
-        public void SendClicked() => Clicked?.Invoke(this, EventArgs.Empty);
     }
 
     public class TextChangedEventArgs(string? oldTextValue, string? newTextValue) : EventArgs

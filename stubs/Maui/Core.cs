@@ -7,6 +7,8 @@ namespace Microsoft.Maui
 
     public interface IActivationState { }
 
+    public interface IApplication { }
+
     public interface IMauiContext
     {
         IServiceProvider Services { get; }
@@ -70,6 +72,7 @@ namespace Microsoft.Maui.Dispatching
 
     sealed class StandInTimer : IDispatcherTimer
     {
+        readonly object _gate = new();
         Timer? _timer;
         bool _running;
         public TimeSpan Interval { get; set; }
@@ -78,13 +81,13 @@ namespace Microsoft.Maui.Dispatching
         public void Start()
         {
             _running = true;
-            _timer ??= new Timer(_ => { if (_running) Tick?.Invoke(this, EventArgs.Empty); });
+            _timer ??= new Timer(_ => { lock (_gate) if (_running) Tick?.Invoke(this, EventArgs.Empty); });
             _timer.Change(Interval, Interval);
         }
 
         public void Stop()
         {
-            _running = false;
+            lock (_gate) _running = false;
             _timer?.Change(Timeout.Infinite, Timeout.Infinite);
         }
     }

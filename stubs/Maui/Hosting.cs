@@ -63,7 +63,7 @@ namespace Microsoft.Maui.Controls.Hosting
 {
     public static class AppHostBuilderExtensions
     {
-        public static Microsoft.Maui.Hosting.MauiAppBuilder UseMauiApp<TApp>(this Microsoft.Maui.Hosting.MauiAppBuilder builder) where TApp : Application
+        public static Microsoft.Maui.Hosting.MauiAppBuilder UseMauiApp<TApp>(this Microsoft.Maui.Hosting.MauiAppBuilder builder) where TApp : class, IApplication
         {
             builder.Services.AddSingleton<TApp>();
             return builder;

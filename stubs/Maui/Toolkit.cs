@@ -3,6 +3,7 @@
 // Plain: a shown popup goes to the user hook (MauiStandIn.User) and is printed; ShowPopupAsync completes when the
 // popup's CloseAsync runs; with no hook the popup is dismissed at once (as by a tap outside it, Result default).
 // FileSaver writes the file to the folder it is given (else <data folder>/Downloads) and returns success.
+using CommunityToolkit.Maui;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Views;
 using MauiStandIn;
@@ -15,6 +16,8 @@ namespace CommunityToolkit.Maui
     {
         public static MauiAppBuilder UseMauiCommunityToolkit(this MauiAppBuilder builder) => builder;
     }
+
+    public interface IPopupOptions { }
 }
 
 namespace CommunityToolkit.Maui.Core
@@ -61,9 +64,9 @@ namespace CommunityToolkit.Maui.Extensions
 {
     public static class PopupExtensions
     {
-        public static Task<IPopupResult> ShowPopupAsync(this Page page, View view) => ShowAsync(view);
+        public static Task<IPopupResult> ShowPopupAsync(this Page page, View view, IPopupOptions? options = null, CancellationToken token = default) => ShowAsync(view);
 
-        public static async Task<IPopupResult<TResult>> ShowPopupAsync<TResult>(this Page page, View view)
+        public static async Task<IPopupResult<TResult>> ShowPopupAsync<TResult>(this Page page, View view, IPopupOptions? options = null, CancellationToken token = default)
         {
             var result = await ShowAsync(view);
             return result as IPopupResult<TResult> ?? new PopupResult<TResult>(default, result.WasDismissedByTappingOutsideOfPopup);

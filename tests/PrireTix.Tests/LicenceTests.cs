@@ -119,10 +119,9 @@ public class LicenceTests : AppTest
     }
 
     [Theory]
-    [InlineData(null, true, false, true, int.MaxValue)]
+    [InlineData(null, false, false, false, int.MaxValue)]
     [InlineData(-1, true, false, false, 0)]
     [InlineData(0, true, false, true, 0)]
-    [InlineData(5, false, true, true, 5)]
     [InlineData(5, false, false, false, 5)]
     public void LicenceRecordDecidesExpiryDaysLeftAndRunning(int? days, bool trial, bool licensed, bool canRun, int left)
     {

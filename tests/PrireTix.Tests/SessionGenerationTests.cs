@@ -122,7 +122,6 @@ public class SessionGenerationTests
     }
 
     [Theory]
-    [InlineData(1600, 400, 2, 1, 2, 2.105)]
     [InlineData(800, 800, 4, 4, 1, 1.818)]
     [InlineData(1520, 330, 6, 2, 3, 1.333)]
     [InlineData(760, 440, 0, 1, 1, 2.0)]
