@@ -69,10 +69,13 @@ namespace MauiStandIn
         }
 
         // One per RaiseAsync: counts the operations (async-void methods, posted continuations) started under it,
-        // runs posted callbacks on the thread pool with itself current, and records what they throw.
+        // runs posted callbacks one at a time, in the order posted, as MAUI's UI thread does (on the thread pool,
+        // with itself current), and records what they throw.
         sealed class CountingContext : SynchronizationContext
         {
             readonly TaskCompletionSource _done = new(TaskCreationOptions.RunContinuationsAsynchronously);
+            readonly object _gate = new();
+            Task _last = Task.CompletedTask;
             int _count;
 
             public Task Done => _done.Task;
@@ -88,7 +91,7 @@ namespace MauiStandIn
             public override void Post(SendOrPostCallback d, object? state)
             {
                 OperationStarted();
-                ThreadPool.UnsafeQueueUserWorkItem(_ => Run(d, state), null);
+                lock (_gate) _last = _last.ContinueWith(_ => Run(d, state), TaskScheduler.Default);
             }
 
             public override void Send(SendOrPostCallback d, object? state) => d(state);

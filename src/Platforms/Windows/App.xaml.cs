@@ -15,4 +15,16 @@ public partial class App : MauiWinUIApplication {
     protected override MauiApp CreateMauiApp() {
         return MauiProgram.CreateMauiApp();
     }
+
+    /// <summary>
+    /// A file or link opened with the app comes as the first command-line argument after the program's own path.
+    /// </summary>
+    protected override void OnLaunched(Microsoft.UI.Xaml.LaunchActivatedEventArgs args) {
+        base.OnLaunched(args);
+
+        var commandLineArgs = Environment.GetCommandLineArgs();
+        if (commandLineArgs.Length > 1) {
+            Microsoft.Maui.Controls.Application.Current?.SendOnAppLinkRequestReceived(new Uri(commandLineArgs[1], UriKind.RelativeOrAbsolute));
+        }
+    }
 }

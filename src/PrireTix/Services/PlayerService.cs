@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Text.Json;
 using CommunityToolkit.Mvvm.Messaging;
 using PrireTix.Models;
 using PrireTix.Services;
@@ -33,7 +34,8 @@ public class PlayerService : IPlayerService
 
         try
         {
-            _ = System.Text.Json.JsonSerializer.Deserialize<AppData>(incomingRawJson) ?? throw new InvalidDataException(); // a file that cannot load changes nothing
+            // 0. Validate incoming data deserialises before touching disk, so a file that cannot load changes nothing
+            _ = JsonSerializer.Deserialize<AppData>(incomingRawJson) ?? throw new InvalidDataException();
             // 1. Direct heavy disk write of database via our internal storage manager
             await File.WriteAllTextAsync(_storageService.GetDatabaseFilePath(), incomingRawJson);
 
