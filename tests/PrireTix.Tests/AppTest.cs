@@ -40,6 +40,14 @@ public abstract class AppTest : IDisposable
 
     protected Screen LastAlert => Screens.Last(s => s.Kind == "alert");
 
+    /// <summary>Waits up to 5 s for what the app finishes on its own (a reload, a navigation) to be done.</summary>
+    protected static async Task Until(Func<bool> done)
+    {
+        for (var waited = 0; !done() && waited < 5000; waited += 20)
+            await Task.Delay(20);
+        Assert.True(done());
+    }
+
     /// <summary>A new install started through TrialActivationPage, as its user starts the trial.</summary>
     protected static async Task<AppShell> StartTrialAsync()
     {

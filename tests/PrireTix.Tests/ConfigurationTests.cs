@@ -62,13 +62,6 @@ public class ConfigurationTests : AppTest
         return shell;
     }
 
-    static async Task Until(Func<bool> done)
-    {
-        for (var waited = 0; !done() && waited < 5000; waited += 20)
-            await Task.Delay(20);
-        Assert.True(done());
-    }
-
     List<MenuItemModel> _menu = [];
     Task _chosen = Task.CompletedTask;
 

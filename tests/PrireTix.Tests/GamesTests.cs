@@ -50,8 +50,11 @@ public class GamesTests : AppTest
             if (attend != null) await attend(p);
             await User.RaiseAsync(p, "OnSaveClicked");
         });
-        await Vm.StartSessionCommand.ExecuteAsync(null);
+        await MenuAsync("Start Session");
     }
+
+    // The title bar's more menu, as the user taps its item
+    Task MenuAsync(string item) => Vm.GetMenuItems().Single(m => m.Text == item).Action!();
 
     async Task NextRoundAsync(Action<NextRoundPopup>? tick = null)
     {
@@ -68,7 +71,6 @@ public class GamesTests : AppTest
     {
         await StartSessionAsync();
 
-        Assert.Equal("Round 1", Vm.RoundTitle);
         Assert.Equal(2, Vm.Courts.Count);
         Assert.All(Vm.Courts, c => Assert.Equal(4, c.Game!.AllPlayers.Count()));
         Assert.Equal(2, Vm.WaitingPlayers.Count);
@@ -109,7 +111,6 @@ public class GamesTests : AppTest
 
         await NextRoundAsync(p => Assert.Single(p.PlayersReadyToLeave, r => r.SessionPlayer == done).IsLeaving = true);
 
-        Assert.Equal("Round 2", Vm.RoundTitle);
         Assert.All(waited, p => Assert.Contains(p, OnCourt));
         Assert.DoesNotContain(done, InSession);
         Assert.Contains(_roster[0], _data.MasterRoster);
@@ -146,35 +147,36 @@ public class GamesTests : AppTest
         await NextRoundAsync();
         Assert.Contains(Vm.GetMenuItems(), m => m.Text == "Regenerate Round");
 
-        await Vm.RegenerateRoundCommand.ExecuteAsync(null);
+        await MenuAsync("Regenerate Round");
 
-        Assert.Equal("Round 2", Vm.RoundTitle);
+        Assert.Equal("Round 2", _page.FindByName<Label>("NotificationLabel").Text);
         Assert.Equal(16, InSession.Sum(p => p.GamesPlayed));
         Assert.Equal(4, InSession.Sum(p => p.TotalSitOuts));
     }
 
     [Fact]
-    public async Task SettingsForThreeCourtsGiveThreeCourts()
+    public async Task OneCourtMidRoundKeepsTheRoundAsDrawnAndAppliesFromTheNext()
     {
         await StartSessionAsync();
+        var drawn = InSession.ToList();
         Answer<SettingsPopup>(async p =>
         {
             var settings = (SettingsControlViewModel)p.BindingContext;
             Assert.Equal(2, settings.SelectedCourtCount);
-            settings.SelectedCourtCount = 3;
+            settings.SelectedCourtCount = 1;
             await User.RaiseAsync(p, "OnSaveClicked");
         });
 
-        await Vm.SessionSettingsCommand.ExecuteAsync(null);
-        Assert.Equal(3, Vm.Courts.Count);
+        await MenuAsync("Session Settings");
+        Assert.Equal(drawn, InSession);
         await NextRoundAsync();
 
-        Assert.Equal([4, 4, 2], Vm.Courts.Select(c => c.Game!.AllPlayers.Count()));
-        Assert.Empty(Vm.WaitingPlayers);
+        Assert.Equal(4, Assert.Single(Vm.Courts).Game!.AllPlayers.Count());
+        Assert.Equal(6, Vm.WaitingPlayers.Count);
     }
 
     [Fact]
-    public async Task SavingTheSessionUnderANewNameAddsAProfile()
+    public async Task SavingTheSessionAddsAProfileThatTheSameNameReplaces()
     {
         await StartSessionAsync();
         Answer<SelectionPopup>(async p =>
@@ -184,12 +186,22 @@ public class GamesTests : AppTest
             entry.Text = "Friday Doubles";
             await User.RaiseAsync(p, "OnSaveClicked");
         });
-
-        await Vm.SaveSessionCommand.ExecuteAsync(null);
-
+        await MenuAsync("Save Session");
         var saved = Assert.Single(_data.SavedSessions, s => s.TemplateName == "Friday Doubles");
         Assert.Equal(_roster.Select(p => p.Id).Order(), saved.SelectedPlayerIds.Order());
         Assert.Equal(2, saved.Settings.CourtCount);
+
+        Answer<SettingsPopup>(async p =>
+        {
+            ((SettingsControlViewModel)p.BindingContext).SelectedCourtCount = 3;
+            await User.RaiseAsync(p, "OnSaveClicked");
+        });
+        await MenuAsync("Session Settings");
+        Answer<SelectionPopup>(p => User.RaiseAsync(p, "OnSaveClicked"));
+        await MenuAsync("Save Session");
+
+        Assert.Equal(2, _data.SavedSessions.Count);
+        Assert.Equal(3, Assert.Single(_data.SavedSessions, s => s.TemplateName == "Friday Doubles").Settings.CourtCount);
         Assert.Equal("Session 'Friday Doubles' saved", _page.FindByName<Label>("NotificationLabel").Text);
         var restarted = Host.Start().Handler!.MauiContext!.Services.GetRequiredService<IPlayerService>();
         await restarted.EnsureDataLoadedAsync();

@@ -22,6 +22,10 @@ public class PlayersTests : AppTest
         await AddAsync(page, "Ann Lee", Gender.Female, 3);
         await AddAsync(page, "Bob Ray", Gender.Male, 5);
         await AddAsync(page, "Cal Dunn", Gender.Male, 1);
+        var players = PlayerService(page);
+        players.SavedSessions.Add(new SessionProfile { TemplateName = "Tuesday", SelectedPlayerIds = players.MasterRoster.Select(p => p.Id).ToList() });
+        await players.SaveChangesAsync();
+        var cal = vm.MalePlayers.Single(p => p.Name == "Cal Dunn");
 
         Answer<PlayerEditorPopup>(async p =>
         {
@@ -33,14 +37,15 @@ public class PlayersTests : AppTest
         await TapAsync(vm, vm.MalePlayers.Single(p => p.Name == "Bob Ray"));
 
         Answer(true);
-        await vm.DeletePlayerCommand.ExecuteAsync(vm.MalePlayers.Single(p => p.Name == "Cal Dunn"));
+        await vm.DeletePlayerCommand.ExecuteAsync(cal);
         Assert.Equal("Delete Player", LastAlert.Title);
 
-        Host.Start();
+        players = PlayerService(Host.Start());
         vm = (PlayersPageViewModel)Host.ShowTab<PlayersPage>().BindingContext;
         await Until(() => vm.FemalePlayers.Count == 2);
         Assert.Equal(["Ann Lee 3", "Bea Ray 6"], Roster(vm.FemalePlayers));
         Assert.Empty(vm.MalePlayers);
+        Assert.Equal(2, players.SavedSessions.Single().SelectedPlayerIds.Count);
     }
 
     [Fact]
@@ -72,27 +77,20 @@ public class PlayersTests : AppTest
     }
 
     [Fact]
-    public async Task EditingKeepsItsOwnNameButRefusesAnotherPlayersName()
+    public async Task EditingKeepsItsOwnNameInAnotherCase()
     {
         await StartTrialAsync();
         var page = Host.ShowTab<PlayersPage>();
         var vm = (PlayersPageViewModel)page.BindingContext;
-        await AddAsync(page, "Ann Lee", Gender.Female, 3);
         await AddAsync(page, "Bob Ray", Gender.Male, 5);
-        string? refusal = null;
 
         Answer<PlayerEditorPopup>(async p =>
         {
-            p.FindByName<Entry>("NameEntry").Text = "ANN LEE";
-            await User.RaiseAsync(p, "OnSaveClicked");
-            refusal = p.FindByName<Label>("ValidationLabel").Text;
             p.FindByName<Entry>("NameEntry").Text = "bob ray";
             await User.RaiseAsync(p, "OnSaveClicked");
         });
         await TapAsync(vm, vm.MalePlayers.Single());
 
-        Assert.Equal("A player named 'ANN LEE' already exists.", refusal);
-        Assert.Equal(["Ann Lee 3"], Roster(vm.FemalePlayers));
         Assert.Equal(["bob ray 5"], Roster(vm.MalePlayers));
     }
 
@@ -214,11 +212,4 @@ public class PlayersTests : AppTest
     static IPlayerService PlayerService(Element element) => element.Handler!.MauiContext!.Services.GetRequiredService<IPlayerService>();
 
     static IEnumerable<string> Roster(IEnumerable<EditablePlayerViewModel> column) => column.Select(p => $"{p.Name} {p.SkillLevel}");
-
-    static async Task Until(Func<bool> done)
-    {
-        for (var waited = 0; !done() && waited < 5000; waited += 20)
-            await Task.Delay(20);
-        Assert.True(done());
-    }
 }

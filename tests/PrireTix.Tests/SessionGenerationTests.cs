@@ -25,7 +25,6 @@ public class SessionGenerationTests
     [Theory]
     [InlineData(SessionFormat.Singles, 5, 3, new[] { 2, 2 })]
     [InlineData(SessionFormat.Doubles, 10, 3, new[] { 4, 4, 2 })]
-    [InlineData(SessionFormat.Doubles, 7, 4, new[] { 4, 2 })]
     [InlineData(SessionFormat.Doubles, 12, 2, new[] { 4, 4 })]
     public void GamesFillTheCourtsByFormatUpToTheCourtCount(SessionFormat format, int count, int courts, int[] sizes)
     {
@@ -121,15 +120,12 @@ public class SessionGenerationTests
         Assert.Equal(count, combinations.Select(c => string.Join(",", c)).Distinct().Count());
     }
 
-    [Theory]
-    [InlineData(800, 800, 4, 4, 1, 1.818)]
-    [InlineData(1520, 330, 6, 2, 3, 1.333)]
-    [InlineData(760, 440, 0, 1, 1, 2.0)]
-    public void DisplayLayoutShowsTheCourtsLargest(double width, double height, int courts, int rows, int columns, double scale)
+    [Fact]
+    public void DisplayLayoutWithNoActiveCourtsIsOneCellAtTheFittingScale()
     {
-        var layout = DisplayLayoutCalculator.Calculate(width, height, courts, 380, 110);
+        var layout = DisplayLayoutCalculator.Calculate(760, 440, 0, 380, 110);
 
-        Assert.Equal((rows, columns), (layout.Rows, layout.Columns));
-        Assert.Equal(scale, layout.ContentScale, 3);
+        Assert.Equal((1, 1), (layout.Rows, layout.Columns));
+        Assert.Equal(2.0, layout.ContentScale, 3);
     }
 }

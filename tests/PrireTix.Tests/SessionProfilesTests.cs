@@ -54,12 +54,6 @@ public class SessionProfilesTests : AppTest
         Assert.IsType<SessionProfilesPage>(Shell.Current!.CurrentPage);
     }
 
-    static async Task WaitUntil(Func<bool> done)
-    {
-        for (var i = 0; i < 100 && !done(); i++) await Task.Delay(50);
-        Assert.True(done());
-    }
-
     [Fact]
     public async Task NewProfileKeepsNameSettingsAndPlayersAfterRestart()
     {
@@ -87,7 +81,7 @@ public class SessionProfilesTests : AppTest
             var ann = p.Players.Single(a => a.Player.Name == "Ann");
             Answer<ExpectedGamesPopup>(async e => { e.ExpectedGames = 3; await User.RaiseAsync(e, "OnSaveClicked"); });
             p.AdjustExpectedGamesCommand.Execute(ann);
-            await WaitUntil(() => ann.ExpectedGames == 3);
+            await Until(() => ann.ExpectedGames == 3);
             await User.RaiseAsync(p, "OnSaveClicked");
         });
         await vm.PrepareAttendanceCommand.ExecuteAsync(vm.AvailableProfiles.Single());

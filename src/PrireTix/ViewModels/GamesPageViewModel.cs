@@ -34,9 +34,6 @@ public partial class GamesPageViewModel : ObservableObject, IMoreMenuProvider
     public bool IsRoundEditable => IsSessionActive;
 
     [ObservableProperty]
-    private string _roundTitle = string.Empty;
-
-    [ObservableProperty]
     private int _gameDurationMinutes;
 
     [ObservableProperty]
@@ -48,7 +45,6 @@ public partial class GamesPageViewModel : ObservableObject, IMoreMenuProvider
         GameDurationMinutes = _settings.GameDurationMinutes;
     }
 
-    [RelayCommand]
     private async Task StartSessionAsync()
     {
         await _playerService.EnsureDataLoadedAsync();
@@ -117,7 +113,6 @@ public partial class GamesPageViewModel : ObservableObject, IMoreMenuProvider
         await DrawRoundAsync();
     }
 
-    [RelayCommand]
     private async Task RegenerateRoundAsync()
     {
         if (_session == null || _session.Rounds.Count < 2) return;
@@ -151,7 +146,6 @@ public partial class GamesPageViewModel : ObservableObject, IMoreMenuProvider
         WaitingPlayers.Remove(player);
     }
 
-    [RelayCommand]
     private async Task SessionSettingsAsync()
     {
         if (_session == null) return;
@@ -159,12 +153,10 @@ public partial class GamesPageViewModel : ObservableObject, IMoreMenuProvider
         var result = (await Shell.Current.CurrentPage.ShowPopupAsync<SessionSettings>(new SettingsPopup(_settings))).Result;
         if (result == null) return;
 
-        // Applies from the next round; the courts follow the new count now
+        // Applies from the next round; the round being played stays as drawn
         _settings = result;
-        ShowRound();
     }
 
-    [RelayCommand]
     private async Task SaveSessionAsync()
     {
         if (_session == null) return;
@@ -221,7 +213,6 @@ public partial class GamesPageViewModel : ObservableObject, IMoreMenuProvider
         foreach (var player in _players.Where(p => !playing.Contains(p)))
             WaitingPlayers.Add(player);
 
-        RoundTitle = $"Round {round.RoundNumber}";
         GameDurationMinutes = _settings.GameDurationMinutes;
     }
 

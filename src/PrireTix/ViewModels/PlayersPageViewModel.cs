@@ -179,8 +179,7 @@ namespace PrireTix.ViewModels
 
             if (master != null)
             {
-                _playerService.MasterRoster.Remove(master);
-                await _playerService.SaveChangesAsync();
+                await _playerService.DeletePlayerAsync(master);
             }
         }
 
