@@ -25,7 +25,6 @@ public class PlayersTests : AppTest
         var players = PlayerService(page);
         players.SavedSessions.Add(new SessionProfile { TemplateName = "Tuesday", SelectedPlayerIds = players.MasterRoster.Select(p => p.Id).ToList() });
         await players.SaveChangesAsync();
-        var cal = vm.MalePlayers.Single(p => p.Name == "Cal Dunn");
 
         Answer<PlayerEditorPopup>(async p =>
         {
@@ -37,7 +36,7 @@ public class PlayersTests : AppTest
         await TapAsync(vm, vm.MalePlayers.Single(p => p.Name == "Bob Ray"));
 
         Answer(true);
-        await vm.DeletePlayerCommand.ExecuteAsync(cal);
+        await vm.DeletePlayerCommand.ExecuteAsync(vm.MalePlayers.Single(p => p.Name == "Cal Dunn"));
         Assert.Equal("Delete Player", LastAlert.Title);
 
         players = PlayerService(Host.Start());
