@@ -16,9 +16,9 @@ public class SessionGenerationTests
 
     static ObservableCollection<SessionPlayer> Players(int count) => Players([.. Enumerable.Range(0, count).Select(i => i % 4 + 3)]);
 
-    GameRound Draw(ObservableCollection<SessionPlayer> players, int courts = 2, SessionFormat format = SessionFormat.Doubles, bool mixed = false) =>
+    GameRound Draw(ObservableCollection<SessionPlayer> players, int courts = 2, SessionFormat format = SessionFormat.Doubles, bool mixed = false, bool balance = true) =>
         _service.GenerateRound(_session, players,
-            new SessionSettings { CourtCount = courts, Format = format, BalanceSkills = true, PreferMixedGames = mixed });
+            new SessionSettings { CourtCount = courts, Format = format, BalanceSkills = balance, PreferMixedGames = mixed });
 
     static IEnumerable<SessionPlayer> Playing(GameRound round) => round.Games.SelectMany(g => g.AllPlayers);
 
@@ -67,13 +67,15 @@ public class SessionGenerationTests
         Assert.Equal(partners.Count, partners.Distinct().Count());
     }
 
-    [Fact]
-    public void BalancedSkillsMakeEvenTeams()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void BalancedSkillsMakeEvenTeamsAndCompetitiveOnesDoNot(bool balance)
     {
-        var game = Assert.Single(Draw(Players(0, 2, 8, 10), courts: 1).Games);
+        var game = Assert.Single(Draw(Players(0, 2, 8, 10), courts: 1, balance: balance).Games);
 
-        Assert.Equal(10, game.Side1.Players.Sum(p => p.Player.SkillLevel));
-        Assert.Equal(10, game.Side2.Players.Sum(p => p.Player.SkillLevel));
+        Assert.Equal(balance, game.Side1.Players.Sum(p => p.Player.SkillLevel) == 10);
+        Assert.Equal(balance, game.Side2.Players.Sum(p => p.Player.SkillLevel) == 10);
     }
 
     [Fact]

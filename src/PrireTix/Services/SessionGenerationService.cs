@@ -545,8 +545,6 @@ public class SessionGenerationService
         else
         {
             // Penalize arrangements where team 1 holds both or neither of the skill extremes
-            penalty += Math.Abs(t1 - t2) * TEAM_IMBALANCE_WEIGHT;
-
             int s1 = t1p1.Player.SkillLevel;
             int s2 = t1p2.Player.SkillLevel;
             int s3 = t2p1.Player.SkillLevel;
