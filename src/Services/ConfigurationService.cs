@@ -307,6 +307,7 @@ public class ConfigurationService(IPlayerService playerService) : IConfiguration
     new Dictionary<DevicePlatform, IEnumerable<string>>
     {
         { DevicePlatform.iOS, ["public.json"] },
+        { DevicePlatform.MacCatalyst, ["public.json"] },
         { DevicePlatform.Android, ["application/json"] },
         { DevicePlatform.WinUI, [".json"] }
     });

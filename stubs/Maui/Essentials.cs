@@ -139,6 +139,7 @@ namespace Microsoft.Maui.Devices
         DevicePlatform(string name) => _name = name;
         public static DevicePlatform Android { get; } = new("Android");
         public static DevicePlatform iOS { get; } = new("iOS");
+        public static DevicePlatform MacCatalyst { get; } = new("MacCatalyst");
         public static DevicePlatform WinUI { get; } = new("WinUI");
     }
 }
