@@ -180,7 +180,7 @@ public partial class SessionProfileLabel : ContentView
 			return;
 		}
 
-		if (ShowAttendanceIcon && releasePos.X >= attendanceZoneStart)
+		if (ShowAttendance && releasePos.X >= attendanceZoneStart)
 		{
 			if (AttendanceCommand?.CanExecute(AttendanceCommandParameter) == true)
 				AttendanceCommand.Execute(AttendanceCommandParameter);
