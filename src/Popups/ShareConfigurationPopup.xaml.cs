@@ -59,6 +59,7 @@ public partial class ShareConfigurationPopup : Popup<ShareConfigurationResult>
         var checkBox = new CheckBox { VerticalOptions = LayoutOptions.Center };
         Grid.SetColumn(checkBox, 0);
         checkBox.CheckedChanged += OnProfileCheckedChanged;
+        checkBox.BindingContextChanged += OnProfileBindingContextChanged;
 
         var nameLabel = new Label
         {
@@ -149,6 +150,15 @@ public partial class ShareConfigurationPopup : Popup<ShareConfigurationResult>
         else
         {
             SelectedProfiles.Remove(profile);
+        }
+    }
+
+    // A row the list reuses for another profile shows that profile's tick
+    private void OnProfileBindingContextChanged(object? sender, EventArgs e)
+    {
+        if (sender is CheckBox checkBox)
+        {
+            checkBox.IsChecked = checkBox.BindingContext is SessionProfile profile && SelectedProfiles.Contains(profile);
         }
     }
 }

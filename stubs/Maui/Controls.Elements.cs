@@ -49,6 +49,7 @@ namespace Microsoft.Maui.Controls
         object? _inherited;
 
         public event PropertyChangedEventHandler? PropertyChanged;
+        public event EventHandler? BindingContextChanged;
 
         public object? BindingContext
         {
@@ -91,6 +92,7 @@ namespace Microsoft.Maui.Controls
         internal void ContextChanged()
         {
             OnBindingContextChanged();
+            BindingContextChanged?.Invoke(this, EventArgs.Empty);
             foreach (var child in ContextChildren.ToList())
                 child.Inherit(BindingContext);
         }
@@ -240,7 +242,9 @@ namespace Microsoft.Maui.Controls
 
     public class DataTemplate
     {
-        public DataTemplate(Func<object> loadTemplate) { }
+        readonly Func<object> _loadTemplate;
+        public DataTemplate(Func<object> loadTemplate) => _loadTemplate = loadTemplate;
+        public object CreateContent() => _loadTemplate();
     }
 
     public static class BindableLayout

@@ -148,14 +148,23 @@ public class ConfigurationTests : AppTest
     {
         var shell = await StartAsync(Data([Ann, Dan, Ben], Profile("Monday", Ann, Dan), Profile("Tuesday", Ben)));
         Choose("Share Configuration");
+        var tickShownOnReuse = true;
         Answer<ShareConfigurationPopup>(async p =>
         {
             p.FindByName<RadioButton>("SelectedProfilesRadio").IsChecked = true;
-            await CheckProfileAsync(p, "Monday");
+            var list = p.FindByName<CollectionView>("ProfilesCollectionView");
+            var row = (Grid)list.ItemTemplate!.CreateContent();
+            var profiles = list.ItemsSource!.Cast<SessionProfile>().ToList();
+            row.BindingContext = profiles[0];
+            row.Children.OfType<CheckBox>().Single().IsChecked = true;
+            row.BindingContext = profiles[1]; // the list scrolls and reuses Monday's row for Tuesday
+            tickShownOnReuse = row.Children.OfType<CheckBox>().Single().IsChecked;
             await User.RaiseAsync(p, "OnActionClicked");
         });
 
         await TapMoreAsync(shell);
+
+        Assert.False(tickShownOnReuse);
 
         var file = Assert.Single(Directory.GetFiles(Path.Combine(DataFolder, "Cache")));
         Assert.Equal($"PrireTix-Monday-{DateTime.Now:dd-MM-yyyy}.json", Path.GetFileName(file));

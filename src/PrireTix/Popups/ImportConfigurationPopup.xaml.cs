@@ -83,6 +83,15 @@ public partial class ImportConfigurationPopup : Popup<ImportConfigurationResult>
         }
     }
 
+    // A row the list reuses for another profile shows that profile's tick
+    private void OnProfileBindingContextChanged(object sender, EventArgs e)
+    {
+        if (sender is CheckBox checkBox)
+        {
+            checkBox.IsChecked = checkBox.BindingContext is SessionProfile profile && _selectedProfiles.Contains(profile);
+        }
+    }
+
     private async void OnContinueClicked(object sender, EventArgs e)
     {
         var mode = ReplaceAllRadio.IsChecked
