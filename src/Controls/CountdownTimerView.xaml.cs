@@ -130,7 +130,7 @@ public partial class CountdownTimerView : ContentView, INotifyPropertyChanged
     {
         _isRunning = false;
         ControlLabel.Text = "\u25b6"; // Play icon
-        ControlLabel.BackgroundColor = Colors.Green;
+        ControlButton.BackgroundColor = Colors.Green;
         _timer.Stop();
     }
 }
