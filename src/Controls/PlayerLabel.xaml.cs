@@ -432,6 +432,7 @@ public partial class PlayerLabel : ContentView
 	private int _pressToken;
 	private Point _startPosition;
 	private bool _isDeleteIconVisible;
+	private int _deleteIconToken;
 
 	private const int LongPressDuration = 500;
 	private const double MovementThreshold = 40;
@@ -491,12 +492,15 @@ public partial class PlayerLabel : ContentView
 		IconSize = DeleteIconSize;
 		ShowIcon = true;
 
-		// Auto-revert after 3 seconds
+		// Auto-revert after 3 seconds, unless a later long-press showed the icon again
+		var deleteIconToken = ++_deleteIconToken;
 		_ = Task.Run(async () =>
 		{
 			await Task.Delay(3000);
 			MainThread.BeginInvokeOnMainThread(() =>
 			{
+				if (deleteIconToken != _deleteIconToken)
+					return;
 				_isDeleteIconVisible = false;
 				RestoreNormalIcon();
 			});

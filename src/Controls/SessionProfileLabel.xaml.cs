@@ -7,6 +7,7 @@ public partial class SessionProfileLabel : ContentView
 	private bool _isPressed;
 	private bool _longPressTriggered;
 	private int _pressToken;
+	private int _deleteIconToken;
 
 	private Point _startPosition;
 
@@ -137,8 +138,10 @@ public partial class SessionProfileLabel : ContentView
 
 	private async Task HideDeleteIconLater()
 	{
+		int token = ++_deleteIconToken;
 		await Task.Delay(DeleteIconTimeout);
-		MainThread.BeginInvokeOnMainThread(() => ShowDeleteIcon = false);
+		if (token == _deleteIconToken)
+			MainThread.BeginInvokeOnMainThread(() => ShowDeleteIcon = false);
 	}
 
 	private void OnPointerMoved(object sender, PointerEventArgs e)
