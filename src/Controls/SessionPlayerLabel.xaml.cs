@@ -201,6 +201,19 @@ public partial class SessionPlayerLabel : ContentView
         if (Parent == null)
         {
             _labels.RemoveAll(w => !w.TryGetTarget(out var l) || l == this);
+            if (_sessionPlayer != null)
+                _sessionPlayer.PropertyChanged -= SessionPlayer_PropertyChanged;
+        }
+        else if (!_labels.Any(w => w.TryGetTarget(out var l) && l == this))
+        {
+            // Back in the tree: registered for pulses and following its player again
+            _labels.Add(new WeakReference<SessionPlayerLabel>(this));
+            if (_sessionPlayer != null)
+            {
+                _sessionPlayer.PropertyChanged -= SessionPlayer_PropertyChanged;
+                _sessionPlayer.PropertyChanged += SessionPlayer_PropertyChanged;
+            }
+            UpdateStatusIcon();
         }
     }
 
