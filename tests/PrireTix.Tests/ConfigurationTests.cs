@@ -154,11 +154,12 @@ public class ConfigurationTests : AppTest
             p.FindByName<RadioButton>("SelectedProfilesRadio").IsChecked = true;
             var list = p.FindByName<CollectionView>("ProfilesCollectionView");
             var row = (Grid)list.ItemTemplate!.CreateContent();
+            var box = row.Children.OfType<CheckBox>().Single();
             var profiles = list.ItemsSource!.Cast<SessionProfile>().ToList();
             row.BindingContext = profiles[0];
-            row.Children.OfType<CheckBox>().Single().IsChecked = true;
+            box.IsChecked = true;
             row.BindingContext = profiles[1]; // the list scrolls and reuses Monday's row for Tuesday
-            tickShownOnReuse = row.Children.OfType<CheckBox>().Single().IsChecked;
+            tickShownOnReuse = box.IsChecked;
             await User.RaiseAsync(p, "OnActionClicked");
         });
 
