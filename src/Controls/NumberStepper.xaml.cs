@@ -22,9 +22,9 @@ public partial class NumberStepper : ContentView
 
     private static void OnValueChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        NumberStepper picker = (NumberStepper)bindable;
+        NumberStepper stepper = (NumberStepper)bindable;
 
-        picker.UpdateDisplay();
+        stepper.UpdateDisplay();
     }
 
     public int Value

@@ -44,9 +44,9 @@ public partial class SessionProfilesPageViewModel : ObservableObject, IRecipient
     [ObservableProperty]
     private SettingsControlViewModel settingsVm;
 
-    public SessionProfilesPageViewModel(ISettingsService iSettings, IPlayerService playerService, IConfigurationService configurationService)
+    public SessionProfilesPageViewModel(ISettingsService settingsService, IPlayerService playerService, IConfigurationService configurationService)
     {
-        _settings = iSettings;
+        _settings = settingsService;
         _playerService = playerService;
         _configurationService = configurationService;
 
