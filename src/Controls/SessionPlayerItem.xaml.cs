@@ -7,7 +7,7 @@ namespace PrireTix.Controls;
 
 public partial class SessionPlayerItem : ContentView
 {
-    // Позиція початку дотику для розрахунку різниці (драйв)
+    // Where the touch began, to measure how far it is dragged
     private Point _startPoint;
     private bool _isSwiping;
 
@@ -43,7 +43,7 @@ public partial class SessionPlayerItem : ContentView
         InitializeComponent();
     }
 
-    // Обробка видалення через свайп-меню
+    // Delete from the swipe menu
     private void OnDeleteInvoked(object sender, EventArgs e)
     {
         if (BindingContext is SessionPlayer player &&
@@ -66,7 +66,7 @@ public partial class SessionPlayerItem : ContentView
     {
         if (sender is View view && e.GetPosition(view) is Point p)
         {
-            // Якщо потягли палець далі ніж на 20пкс — вважаємо це свайпом (розсуненням меню)
+            // Dragged further than 20 px: a swipe (opening the menu)
             if (Math.Abs(p.X - _startPoint.X) > 20)
             {
                 _isSwiping = true;
@@ -76,7 +76,7 @@ public partial class SessionPlayerItem : ContentView
 
     private void OnPointerReleased(object sender, PointerEventArgs e)
     {
-        // Якщо це було просто нажаття без утягування — спрацьовує вибір
+        // A plain press without a drag: the tap action runs
         if (!_isSwiping)
         {
             ExecuteTapAction();

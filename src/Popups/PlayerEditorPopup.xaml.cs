@@ -96,7 +96,7 @@ public partial class PlayerEditorPopup : Popup<PlayerEditorResult>
         NameEntry.Focus();
       });
 
-      // ✅ Pre-populate UI after controls exist
+      // Pre-populate UI after controls exist
       NameEntry.Text = Player.Name;
 
       UpdateSkillLevel(Player.SkillLevel);
