@@ -45,8 +45,6 @@ public static class MauiProgram
 		builder.Services.AddTransient<GamesPageViewModel>();
 		builder.Services.AddTransient<GamesPage>();
 
-		var app = builder.Build();
-
-		return app;
+		return builder.Build();
 	}
 }

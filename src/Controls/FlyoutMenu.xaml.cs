@@ -1,7 +1,3 @@
-using CommunityToolkit.Maui.Views;
-using PrireTix.Controls;
-using PrireTix.Models;
-
 namespace PrireTix.Controls;
 
 using CommunityToolkit.Maui.Views;
@@ -49,7 +45,6 @@ public class FlyoutMenuPopup : Popup
         menu.MenuItemSelected += async () =>
         {
             await CloseAsync();
-            await Task.CompletedTask;
         };
 
         Content = menu;

@@ -462,8 +462,7 @@ public partial class PlayerLabel : ContentView
 		_longPressTriggered = false;
 		_startPosition = e.GetPosition(this) ?? new Point(0, 0);
 
-		var token = ++_pressToken;
-		var currentToken = token;
+		var currentToken = ++_pressToken;
 
 		await Task.Delay(LongPressDuration);
 

@@ -65,7 +65,7 @@ public partial class SegmentedSelector : ContentView
             {
                 Text = item.ToString(),
                 FontSize = 16,
-                FontAttributes = isSelected ? FontAttributes.None : FontAttributes.None,
+                FontAttributes = FontAttributes.None,
                 TextColor = isSelected ? primaryColor : inactiveColor,
                 HorizontalTextAlignment = TextAlignment.Center,
                 HorizontalOptions = LayoutOptions.Center

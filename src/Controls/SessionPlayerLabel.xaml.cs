@@ -92,7 +92,7 @@ public partial class SessionPlayerLabel : ContentView
 
     private static void OnContentScaleChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        var label = ((SessionPlayerLabel)bindable);
+        var label = (SessionPlayerLabel)bindable;
         label.OnPropertyChanged(nameof(ContentHeight));
     }
 

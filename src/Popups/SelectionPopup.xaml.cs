@@ -21,8 +21,6 @@ public partial class SelectionPopup : Popup<string>
             FilterEntry.Text = defaultText;
         }
 
-        IsSaveMode = saveMode;
-
         ItemsCollectionView.SelectionMode = SelectionMode.Single;
     }
 

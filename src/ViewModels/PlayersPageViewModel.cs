@@ -96,7 +96,6 @@ namespace PrireTix.ViewModels
         private async void ReloadPlayersAsync()
         {
             await _playerService.EnsureDataLoadedAsync();
-            _ = MasterRoster;
 
             _allMalePlayers.Clear();
             _allFemalePlayers.Clear();

@@ -40,7 +40,7 @@ namespace PrireTix.Views
             GamesPageViewModel vm = (GamesPageViewModel)BindingContext;
 
             // count only active (non-empty) courts
-            int activeCourts = vm.Courts.Where(c => c.Game != null).ToList().Count;
+            int activeCourts = vm.Courts.Count(c => c.Game != null);
 
             DisplayGrid.Clear();
             DisplayGrid.RowDefinitions.Clear();
