@@ -69,7 +69,6 @@ public class SessionGenerationService
                 }
 
                 round.Games.Add(new Game(courtNumber, group));
-                LogDoublesGame(round.RoundNumber, courtNumber, group);
 
                 courtNumber++;
             }
@@ -668,13 +667,5 @@ public class SessionGenerationService
                 p.TotalSitOuts++;
             }
         }
-    }
-
-    private static void LogDoublesGame(int roundNumber, int courtNumber, List<SessionPlayer> gamePlayers)
-    {
-        int skill1 = gamePlayers[0].Player.SkillLevel;
-        int skill2 = gamePlayers[1].Player.SkillLevel;
-        int skill3 = gamePlayers[2].Player.SkillLevel;
-        int skill4 = gamePlayers[3].Player.SkillLevel;
     }
 }

@@ -9,12 +9,10 @@ namespace PrireTix.Views
 {
     public partial class GamesPage : ContentPage
     {
-        const double MinCourtWidth = 300;
         public GamesPage(GamesPageViewModel viewModel)
         {
             InitializeComponent();
             BindingContext = viewModel;
-            SizeChanged += OnPageSizeChanged;
 
             BindableLayout.SetItemTemplate(CourtsLayout, CreateCourtTemplate());
             BindableLayout.SetItemTemplate(WaitingRoomLayout, CreateWaitingPlayerTemplate());
@@ -60,15 +58,6 @@ namespace PrireTix.Views
                 grid.Add(label);
                 return grid;
             });
-        }
-
-        private void OnPageSizeChanged(object? sender, EventArgs e)
-        {
-            if (Width <= 0)
-                return;
-
-            // minimum 1 column, maximum 6 columns
-            int columns = Math.Clamp((int)Math.Floor(Width / MinCourtWidth), 1, 6);
         }
 
         public record ShowNotificationMessage(string Message);
